@@ -1,7 +1,7 @@
 using Utilities = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare;
 using OCamlLexing = Microsoft.FSharp.Compatibility.OCaml.Lexing;
 using Microsoft.FSharp.Core;
-using Microsoft.FSharp.Core.OptimizedClosures;
+using static Microsoft.FSharp.Core.OptimizedClosures;
 using Microsoft.FSharp.Math;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Text.Lexing;

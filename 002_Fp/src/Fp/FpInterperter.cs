@@ -213,7 +213,7 @@ namespace Fp
             }
         }
 
-        public static string Execute(string line)
+        public static string exe(string line)
         {
             // The whole line must parse as one command; parse errors from Fp_parser are not caught
             // by EvalCommand's handlers because they occur before it is called.

@@ -201,7 +201,7 @@ namespace SilverLightFSharp
             using (IsolatedStorageFileStream os = new IsolatedStorageFileStream("fp.def", FileMode.Create, f))
             using (StreamWriter sw = new StreamWriter(os))
             {
-                foreach (var pair in Fp.FpCore.defs)
+                foreach (var pair in Fp.FpCore.Definitions)
                 {
                     sw.Write(string.Format("Def {0} = {1}\n", pair.Key, Fp.FpCore.string_of_fct(pair.Value)));
                 }
