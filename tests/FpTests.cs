@@ -23,7 +23,7 @@ namespace Tests
         [InlineData("@+:<<1, 2>, <3, 4>>", "< 3, 7>")]
         [InlineData("/+:<1, 2, 3>", "6")]
         [InlineData("[tl, 1s]:<1, 2, 3>", "< < 2, 3>, 1>")]
-        [InlineData("(bu - 10):<>", "Ошибка вычисления: (bu - 10):<>\n")]
+        [InlineData("(bu - 10):3", "7")]
         [InlineData("(while (not o eq o [id, %3]) (+ o [id, %1])):0", "3")]
         public void Evaluates_expressions(string line, string answer)
         {
