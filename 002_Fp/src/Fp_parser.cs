@@ -80,14 +80,22 @@ public static class Fp_parser
       this.tokens = tokens;
     }
 
+    /// <summary>The current token's index; past the end of the line, the end's.</summary>
+    private int At
+    {
+      get { return Math.Min(pos, tokens.Length - 1); }
+    }
+
     private token Next()
     {
-      return tokens[Math.Min(pos++, tokens.Length - 1)];
+      token t = tokens[At];
+      pos++;
+      return t;
     }
 
     private bool Accept(token t)
     {
-      if (tokens[Math.Min(pos, tokens.Length - 1)] != t)
+      if (tokens[At] != t)
         return false;
       pos++;
       return true;
@@ -101,7 +109,7 @@ public static class Fp_parser
 
     private Exception Error()
     {
-      return new FormatException("parse error at token " + (Math.Min(pos, tokens.Length - 1) + 1));
+      return new FormatException("parse error at token " + At);
     }
 
     /// <summary>item {"," item}, then the closing token.</summary>
