@@ -67,7 +67,7 @@ namespace Microsoft.FSharp.Collections
     {
         public static List<U> map<T, U>(FastFunc<T, U> f, List<T> list)
         {
-            return List<U>.Of(list.Select(f.Invoke).ToArray());
+            return List<U>.Of(list.Select(f.Invoke));
         }
 
         public static TState fold_left<TState, T>(FastFunc2<TState, T, TState> f, TState state, List<T> list)
@@ -98,7 +98,10 @@ namespace Microsoft.FSharp.Collections
 
         public static List<T> rev<T>(List<T> list)
         {
-            return List<T>.Of(list.Reverse());
+            List<T> reversed = List<T>.uniq_Empty;
+            foreach (T item in list)
+                reversed = new List<T>._Cons(item, reversed);
+            return reversed;
         }
 
         public static int length<T>(List<T> list)
