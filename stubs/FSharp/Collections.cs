@@ -72,9 +72,7 @@ namespace Microsoft.FSharp.Collections
 
         public static TState fold_left<TState, T>(FastFunc2<TState, T, TState> f, TState state, List<T> list)
         {
-            foreach (T item in list)
-                state = f.Invoke(state, item);
-            return state;
+            return Seq.fold(f, state, list);
         }
 
         /// <summary>Throws on an empty list.</summary>
