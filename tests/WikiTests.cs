@@ -57,6 +57,8 @@ namespace Tests
             Match reference = Regex.Match(page, @"^\[image\|\|\{UP\}(TeXImageCache\\\d+\.gif)\|\]$");
             Assert.True(reference.Success, page);
             Assert.Equal(MimeTexServer.Program.Render("x^2"), File.ReadAllBytes(publicDirectory + reference.Groups[1].Value));
+            string escaped = Format(@"<math>a + b \# c & d</math>");
+            Assert.Equal(MimeTexServer.Program.Render(@"a + b \# c & d"), File.ReadAllBytes(publicDirectory + escaped.Substring(12, escaped.Length - 14)));
             server.Stop();
             Assert.Equal(page, Format("<math>x^2</math>"));
         }

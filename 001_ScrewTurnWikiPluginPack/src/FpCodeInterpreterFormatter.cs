@@ -46,8 +46,8 @@ namespace ScrewTurn.Wiki.PluginPack {
           // closing tag and keeps only the code.
           string fpc = System.Security.SecurityElement.Escape(m.Value.Substring(8, m.Length - 17));
           raw = raw.Insert(m.Index, FPAdditionalProviders.interpreter.SilverlightHTML
-            .Replace("DIVID", "fpsldiv" + i).Replace("SLID", "fpsl" + i))
-            .Replace("{FPCODE}", fpc);
+            .Replace("DIVID", "fpsldiv" + i).Replace("SLID", "fpsl" + i)
+            .Replace("{FPCODE}", fpc));
           // Matching restarts from the beginning because the replaced block no longer contains
           // <fpcode>; i gives each widget its own div and object id.
           m = fpcode.Match(raw);

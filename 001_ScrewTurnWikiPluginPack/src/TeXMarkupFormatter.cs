@@ -64,11 +64,15 @@ namespace ScrewTurn.Wiki.PluginPack {
               WebClient request = new WebClient();
               // The same single-byte code page is used for both reading and writing so that every
               // response byte is written back unchanged.
-              using (Stream res = request.OpenRead(string.Format(@"http://www.forkosh.dreamhost.com/mimetex.cgi?{0}", tex)))
-              using (StreamReader reader = new StreamReader(res, Encoding.GetEncoding(866)))
-              using (StreamWriter writer = new StreamWriter(new FileStream(string.Format(@"{0}{1}", uploadDirPath, filename), FileMode.Create), Encoding.GetEncoding(866))) {
-                writer.Write(reader.ReadToEnd());
-                writer.Flush();
+              // The response is read in full before the cache file is created, so a failed download
+              // leaves no file behind.
+              using (Stream res = request.OpenRead(string.Format(@"http://www.forkosh.dreamhost.com/mimetex.cgi?{0}", Uri.EscapeDataString(tex))))
+              using (StreamReader reader = new StreamReader(res, Encoding.GetEncoding(866))) {
+                string image = reader.ReadToEnd();
+                using (StreamWriter writer = new StreamWriter(new FileStream(string.Format(@"{0}{1}", uploadDirPath, filename), FileMode.Create), Encoding.GetEncoding(866))) {
+                  writer.Write(image);
+                  writer.Flush();
+                }
               }
             } catch (WebException) {
               // When rendering fails, the error note is inserted ahead of the image reference,
