@@ -64,6 +64,8 @@ namespace Tests
             Assert.Equal("##Встроенная функция##3####3", FpInterperter.exe_step("+:<1, 2>"));
             Assert.Equal("##Пользовательская функция##(* o [id, id]):3##Композиция##*:(< id:3, id:3>)####*:< 3, id:3>####*:< 3, 3>"
                 + "##Встроенная функция##9####9", FpInterperter.exe_step("sq:3"));
+            Assert.Equal("####<>", FpInterperter.exe_step("<>"));
+            Assert.Equal("##Map##<>####<>", FpInterperter.exe_step("@+:<>"));
         }
 
         [Fact]
@@ -73,6 +75,7 @@ namespace Tests
             Assert.Equal("Ошибка: неизвестная функция: nosuch:5\n", FpInterperter.exe("nosuch:5"));
             Assert.Equal("Ошибка: неизвестная функция: nosuch:5\n", FpInterperter.exe_step("nosuch:5"));
             Assert.Equal("Ошибка вычисления: /+:<>\n", FpInterperter.exe_step("/+:<>"));
+            Assert.Equal("Ошибка вычисления: tl:5\n", FpInterperter.exe_step("<tl:5, 1>"));
         }
 
         [Fact]

@@ -132,6 +132,9 @@ namespace Fp
                     return "< " + string.Join(", ", sequence._Seq1.Select(string_of_expr)) + ">";
                 case Expression._App application:
                     return string_of_fct(application._App1) + ":" + string_of_expr(application._App2);
+                case Expression._Nullary { tag: 0 }:
+                    // Void, the seed of insert's fold, is no FP object and has no printed form.
+                    throw new ArgumentException("Void has no printed form");
                 default:
                     return ((Expression._Nullary)e).Text;
             }

@@ -95,8 +95,9 @@ namespace Fp
           // Apply-to-all needs a sequence argument; anything else is bottom.
           if (items == null)
             throw new FpCore.Eval_bottomException(e);
-          // Produces "< f:a, f:b>" for a two-item list; reduce_left throws on an empty list, which
-          // the outer catch turns into bottom.
+          // Produces "< f:a, f:b>" for a two-item list and "<>" for an empty one.
+          if (items._Seq1 is List<FpCore.Expression>._Empty)
+            return new Tuple<string,string>("<>", "Map");
           string mapped = ListModule.reduce_left<string>(new JoinMapStrings(), ListModule.map<FpCore.Expression, string>(new ExprWithFct(applyToAll._ApplyToAll1), items._Seq1));
           return new Tuple<string,string>("< " + mapped + ">", "Map");
         }
@@ -187,7 +188,7 @@ namespace Fp
       {
         changedIndex = ListModule.find_index<FpCore.Expression>(new ChangedExprPredicate(), posl);
       }
-      catch (System.Exception)
+      catch (System.Collections.Generic.KeyNotFoundException)
       {
         // find_index throws when no element changes; -1 then matches no index so every element
         // prints as-is.
@@ -209,9 +210,9 @@ namespace Fp
           items = new List<string>._Cons(FpCore.string_of_expr(ListModule.nth<FpCore.Expression>(posl, i)), items);
         }
       }
-      // Items were consed in reverse and are reversed before joining; an empty sequence makes
-      // reduce_left throw.
-      string text = "< " + ListModule.reduce_left<string>(new JoinStepStrings(), ListModule.rev<string>(items)) + ">";
+      // Items were consed in reverse and are reversed before joining; an empty sequence prints as
+      // "<>", as string_of_expr prints it.
+      string text = items is List<string>._Empty ? "<>" : "< " + ListModule.reduce_left<string>(new JoinStepStrings(), ListModule.rev<string>(items)) + ">";
       return new Tuple<string,string>(text, rule);
     }
 
