@@ -12,7 +12,7 @@ namespace Fp
     /// The FP language's values, functions and commands, their printed form, and the table of
     /// user definitions.
     /// </summary>
-    public static class FpCore
+    public static partial class FpCore
     {
         /// <summary>
         /// An object or an application. The tag numbers are the ones FpEval compares against;
@@ -88,12 +88,6 @@ namespace Fp
             public Eval_bugException(string message) : base(message)
             {
             }
-        }
-
-        /// <summary>The user definitions, by name.</summary>
-        public static Dictionary<string, Function> Definitions
-        {
-            get { return a.b.FpCore.Handlers; }
         }
 
         /// <summary>Defines or redefines a function; true when the name is new.</summary>
