@@ -17,9 +17,9 @@ public static class Fp_lexer
     return int.Parse(s.Substring(0, s.Length - 1));
   }
 
-  public static ushort[][] trans { get { return Parsing.af.gt; } }
-  public static ushort[] actions { get { return Parsing.af.gu; } }
-  public static AsciiTables __fslex_tables { get { return Parsing.af.gv; } }
+  public static ushort[][] trans { get { return Parsing.LexerTables.Transitions; } }
+  public static ushort[] actions { get { return Parsing.LexerTables.Actions; } }
+  public static AsciiTables __fslex_tables { get { return Parsing.LexerTables.Tables; } }
 
   /// <summary>
   /// Never returns; the generic return type lets it stand in any expression position.

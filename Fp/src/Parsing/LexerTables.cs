@@ -4,12 +4,12 @@ using Microsoft.FSharp.Text.Lexing;
 namespace Parsing
 {
   /// <summary>
-  /// The tables of Fp_lexer: gt, the transitions (a row per state, a column per byte and one for
-  /// the end of input), gu, each state's action, and gv, the two as AsciiTables. The token
+  /// The tables of Fp_lexer: Transitions (a row per state, a column per byte and one for the end
+  /// of input), Actions, each state's action, and Tables, the two as AsciiTables. The token
   /// classes are those of the FP language; the longest match wins, and where a keyword and a
   /// name match the same text the keyword's action does.
   /// </summary>
-  internal static class af
+  internal static class LexerTables
   {
     private const string Digits = "0123456789";
     private const string Small = "abcdefghijklmnopqrstuvwxyz";
@@ -30,11 +30,11 @@ namespace Parsing
     private static readonly int variable = State(29);
     private static readonly int ident = State(30);
 
-    internal static readonly ushort[][] gt;
-    internal static readonly ushort[] gu;
-    internal static readonly AsciiTables gv;
+    internal static readonly ushort[][] Transitions;
+    internal static readonly ushort[] Actions;
+    internal static readonly AsciiTables Tables;
 
-    static af()
+    static LexerTables()
     {
       Edge(variable, Small + Capital + Digits, variable);
       Edge(ident, Small + Capital + Digits + "_", ident);
@@ -65,9 +65,9 @@ namespace Parsing
         rows[text][c] = (ushort)(c == '"' ? State(31) : text);
       foreach (char c in Small + Capital)
         Edge(start, c.ToString(), Word(c.ToString()));
-      gt = rows.ToArray();
-      gu = accepts.ToArray();
-      gv = AsciiTables.Create(gt, gu);
+      Transitions = rows.ToArray();
+      Actions = accepts.ToArray();
+      Tables = AsciiTables.Create(Transitions, Actions);
     }
 
     /// <summary>Adds a state with no transitions and the given action.</summary>
