@@ -21,9 +21,8 @@ namespace Fp
         private const int TagSeq = 6;
         private const int TagApp = 7;
 
-        public static FpCore.Expression applyToAll(FpCore.Function fct, FpCore.Expression _arg1)
+        public static FpCore.Expression applyToAll(FpCore.Function fct, FpCore.Expression e)
         {
-            FpCore.Expression e = _arg1;
             // Only wraps each element in an unevaluated App(fct, x) node; the caller must run eval
             // on the result to reduce them. A non-sequence raises, which eval_fct turns into
             // bottom.
@@ -31,9 +30,8 @@ namespace Fp
                 new MakeApp(fct), ((FpCore.Expression._Seq)e)._Seq1))) : Microsoft.FSharp.Core.Operators.failwith<FpCore.Expression>("Неверная структура в applyToAll");
         }
 
-        public static FpCore.Expression insert(FpCore.Function fct, FpCore.Expression _arg1)
+        public static FpCore.Expression insert(FpCore.Function fct, FpCore.Expression e)
         {
-            FpCore.Expression e = _arg1;
             // The fold runs over the reversed list with Void as the "nothing yet" seed, which
             // builds a right-nested chain. For example, <a,b,c> becomes App(f,<a, App(f,<b,c>)>).
             // A one-element list yields that element, and an empty list yields Void itself. The
@@ -129,10 +127,8 @@ namespace Fp
         /// integers. Sequences are reduced element by element. An application evaluates its
         /// argument first and then applies the function, so evaluation is strict.
         /// </summary>
-        public static FpCore.Expression eval(FpCore.Expression inexpr)
+        public static FpCore.Expression eval(FpCore.Expression e)
         {
-            FpCore.Expression e = inexpr;
-
             switch (e.tag)
             {
                 case TagBottom:

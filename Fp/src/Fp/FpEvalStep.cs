@@ -1,4 +1,4 @@
-using Utilities = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare;
+using HashCompare = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare;
 using OCamlLexing = Microsoft.FSharp.Compatibility.OCaml.Lexing;
 using Microsoft.FSharp.Core;
 using static Microsoft.FSharp.Core.OptimizedClosures;
@@ -17,9 +17,8 @@ namespace Fp
     /// A variable renders as itself under the rule "Подстановка"; an integer renders unchanged with
     /// an empty rule, so callers detect "no progress" by comparing text.
     /// </summary>
-    public static Tuple<string,string> evalstep(FpCore.Expression inexpr)
+    public static Tuple<string,string> evalstep(FpCore.Expression e)
     {
-      FpCore.Expression e = inexpr;
       FpCore.Expression._Var variable = e as FpCore.Expression._Var;
       if (variable != null)
       {
@@ -129,7 +128,7 @@ namespace Fp
           string chosen;
           // The predicate is evaluated fully, not stepped; any result other than T selects the
           // false branch.
-          if (Utilities.GenericEqualityIntrinsic<FpCore.Expression>(FpEval.eval_fct(predicate, e), FpCore.Expression.uniq_T))
+          if (HashCompare.GenericEqualityIntrinsic<FpCore.Expression>(FpEval.eval_fct(predicate, e), FpCore.Expression.uniq_T))
             chosen = FpCore.string_of_fct(whenTrue) + ":" + FpCore.string_of_expr(e);
           else
             chosen = FpCore.string_of_fct(whenFalse) + ":" + FpCore.string_of_expr(e);
@@ -156,7 +155,7 @@ namespace Fp
           FpCore.Expression current = e;
           // The whole loop runs to completion in one step; a test that never yields anything but T
           // never returns.
-          while (Utilities.GenericEqualityIntrinsic<FpCore.Expression>(FpEval.eval_fct(test, current), FpCore.Expression.uniq_T))
+          while (HashCompare.GenericEqualityIntrinsic<FpCore.Expression>(FpEval.eval_fct(test, current), FpCore.Expression.uniq_T))
             current = FpEval.eval_fct(body, current);
           return new Tuple<string,string>(FpCore.string_of_expr(FpEval.eval(current)), "Цикл while");
         }
@@ -181,12 +180,12 @@ namespace Fp
     /// <summary>
     /// Steps only the first element that can change, keeping sequence steps one rewrite at a time.
     /// </summary>
-    internal static Tuple<string,string> eval_sequence_step(List<FpCore.Expression> posl)
+    internal static Tuple<string,string> eval_sequence_step(List<FpCore.Expression> elements)
     {
       int changedIndex;
       try
       {
-        changedIndex = ListModule.find_index<FpCore.Expression>(new ChangedExprPredicate(), posl);
+        changedIndex = ListModule.find_index<FpCore.Expression>(new ChangedExprPredicate(), elements);
       }
       catch (System.Collections.Generic.KeyNotFoundException)
       {
@@ -197,17 +196,17 @@ namespace Fp
       List<string> items = List<string>.uniq_Empty;
       // The element's rule name is not propagated, so sequence steps always report an empty rule.
       string rule = string.Empty;
-      int last = ListModule.length<FpCore.Expression>(posl) - 1;
+      int last = ListModule.length<FpCore.Expression>(elements) - 1;
       for (int i = 0; i < last + 1; i++)
       {
         if (i == changedIndex)
         {
-          Tuple<string,string> elementStep = evalstep(ListModule.nth<FpCore.Expression>(posl, i));
+          Tuple<string,string> elementStep = evalstep(ListModule.nth<FpCore.Expression>(elements, i));
           items = new List<string>._Cons(elementStep.Item1, items);
         }
         else
         {
-          items = new List<string>._Cons(FpCore.string_of_expr(ListModule.nth<FpCore.Expression>(posl, i)), items);
+          items = new List<string>._Cons(FpCore.string_of_expr(ListModule.nth<FpCore.Expression>(elements, i)), items);
         }
       }
       // Items were consed in reverse and are reversed before joining; an empty sequence prints as

@@ -16,18 +16,18 @@ namespace Fp
         public static List<Tuple<string, string>> step_by_step(string line)
         {
             var result = FpEvalStep.step(line);
-            var current_expr = result.Item2;
-            var rest = result.Item1;
+            var rule = result.Item2;
+            var rewritten = result.Item1;
 
             // Ordinal string comparison decides termination, so a step that only changes spacing
             // or formatting still counts as progress.
-            if (!string.Equals(rest, line))
+            if (!string.Equals(rewritten, line))
             {
                 // Each pair holds the rewritten text and the step's second item; the recursion
                 // continues from the rewritten text, not from the original line.
                 return new List<Tuple<string, string>>._Cons(
-                    new Tuple<string, string>(rest, current_expr),
-                    step_by_step(rest)
+                    new Tuple<string, string>(rewritten, rule),
+                    step_by_step(rewritten)
                 );
             }
             else
@@ -45,11 +45,10 @@ namespace Fp
         /// Runs one parsed command to completion. Evaluation errors are turned into Russian
         /// messages; any other exception is rethrown to the caller.
         /// </summary>
-        public static string EvalCommand(FpCore.FpCommand comd)
+        public static string EvalCommand(FpCore.FpCommand cmd)
         {   
             try
             {
-                var cmd = comd;
                 if (cmd is FpCore.FpCommand._Def)
                 {
                     var name = ((FpCore.FpCommand._Def)cmd).DefName2;
@@ -102,21 +101,21 @@ namespace Fp
                     return FpCore.string_of_expr(FpEval.eval(expr));
                 }
             }
-            catch (System.Exception tmpEx)
+            catch (System.Exception ex)
             {
                 // Unknown-function errors and bottom results get separate messages; both end with
                 // a newline.
-                if (tmpEx is FpCore.Eval_errorException)
+                if (ex is FpCore.Eval_errorException)
                 {
-                    var e = ((FpCore.Eval_errorException)tmpEx).data0;
+                    var e = ((FpCore.Eval_errorException)ex).data0;
                     return Printf.sprintf<FastFunc<string, string>>(
                         new Format<FastFunc<string, string>, Unit, string, string, string>("Ошибка: неизвестная функция: %s\n")).Invoke(
                         FpCore.string_of_expr(e)
                     );
                 }
-                if (tmpEx is FpCore.Eval_bottomException)
+                if (ex is FpCore.Eval_bottomException)
                 {
-                    var e = ((FpCore.Eval_bottomException)tmpEx).data0;
+                    var e = ((FpCore.Eval_bottomException)ex).data0;
                     return Printf.sprintf<FastFunc<string, string>>(
                         new Format<FastFunc<string, string>, Unit, string, string, string>("Ошибка вычисления: %s\n")).Invoke(
                         FpCore.string_of_expr(e)
@@ -131,11 +130,10 @@ namespace Fp
         /// Same as EvalCommand except that an expression is shown as its sequence of rewriting
         /// steps.
         /// </summary>
-        public static string eval_cmd_step(FpCore.FpCommand comd)
+        public static string eval_cmd_step(FpCore.FpCommand cmd)
         {   
             try
             {
-                var cmd = comd;
                 if (cmd is FpCore.FpCommand._Def)
                 {
                     var name = ((FpCore.FpCommand._Def)cmd).DefName2;
@@ -191,19 +189,19 @@ namespace Fp
                     );
                 }
             }
-            catch (System.Exception tmpEx)
+            catch (System.Exception ex)
             {
-                if (tmpEx is FpCore.Eval_errorException)
+                if (ex is FpCore.Eval_errorException)
                 {
-                    var e = ((FpCore.Eval_errorException)tmpEx).data0;
+                    var e = ((FpCore.Eval_errorException)ex).data0;
                     return Printf.sprintf<FastFunc<string, string>>(
                         new Format<FastFunc<string, string>, Unit, string, string, string>("Ошибка: неизвестная функция: %s\n")).Invoke(
                         FpCore.string_of_expr(e)
                     );
                 }
-                if (tmpEx is FpCore.Eval_bottomException)
+                if (ex is FpCore.Eval_bottomException)
                 {
-                    var e = ((FpCore.Eval_bottomException)tmpEx).data0;
+                    var e = ((FpCore.Eval_bottomException)ex).data0;
                     return Printf.sprintf<FastFunc<string, string>>(
                         new Format<FastFunc<string, string>, Unit, string, string, string>("Ошибка вычисления: %s\n")).Invoke(
                         FpCore.string_of_expr(e)
@@ -232,7 +230,6 @@ namespace Fp
         /// </summary>
         [System.Serializable]
         internal class StepTokenizer : FastFunc<LexBuffer<byte>, Fp_parser.token>{
-            public StepTokenizer() { }
             public override Fp_parser.token Invoke(LexBuffer<byte> e)
             {
                 return Fp_lexer.lexer(e);
@@ -240,7 +237,6 @@ namespace Fp
         }
         [System.Serializable]
         internal class ExeTokenizer : FastFunc<LexBuffer<byte>, Fp_parser.token>{
-            public ExeTokenizer() { }
             public override Fp_parser.token Invoke(LexBuffer<byte> e)
             {
                 return Fp_lexer.lexer(e);
@@ -248,17 +244,15 @@ namespace Fp
         }
         [System.Serializable]
         internal class StepPairFormatter : FastFunc<Tuple<string, string>, string>{
-            public StepPairFormatter() { }
-            public override string Invoke(Tuple<string, string> e)
+            public override string Invoke(Tuple<string, string> step)
             {
-                string f = e.Item1;
-                string l = e.Item2;
-                return l + "##" + f;
+                string text = step.Item1;
+                string rule = step.Item2;
+                return rule + "##" + text;
             }
         }
         [System.Serializable]
         internal class SeparatorJoiner : OptimizedClosures.FastFunc2<string, string, string>{
-            public SeparatorJoiner() { }
             public override string Invoke(string s1, string s2)
             {
                 return s1 + "##" + s2;
@@ -270,8 +264,7 @@ namespace Fp
         /// </summary>
         [System.Serializable]
         internal class DefinitionFolder : OptimizedClosures.FastFunc2<string, System.Collections.Generic.KeyValuePair<string, FpCore.Function>, string>{
-            public DefinitionFolder() { }
-            public override string Invoke(string splitter, System.Collections.Generic.KeyValuePair<string, FpCore.Function> kvp)
+            public override string Invoke(string text, System.Collections.Generic.KeyValuePair<string, FpCore.Function> kvp)
             {
                 // The format is curried: it is applied first to the key and then to the body.
                 FastFunc<string, FastFunc<string, string>> formatter = Printf.sprintf<FastFunc<string, FastFunc<string, string>>>(
@@ -279,20 +272,19 @@ namespace Fp
                 string key = kvp.Key;
                 FastFunc<string, string> withKey = formatter.Invoke(key);
                 string body = FpCore.string_of_fct(kvp.Value);
-                return splitter + withKey.Invoke(body);
+                return text + withKey.Invoke(body);
             }
         }
         [System.Serializable]
         internal class DefinitionListFolder : OptimizedClosures.FastFunc2<string, System.Collections.Generic.KeyValuePair<string, FpCore.Function>, string>{
-            public DefinitionListFolder() { }
-            public override string Invoke(string splitter, System.Collections.Generic.KeyValuePair<string, FpCore.Function> kvp)
+            public override string Invoke(string text, System.Collections.Generic.KeyValuePair<string, FpCore.Function> kvp)
             {
                 FastFunc<string, FastFunc<string, string>> formatter = Printf.sprintf<FastFunc<string, FastFunc<string, string>>>(
                     new Format<FastFunc<string, FastFunc<string, string>>, Unit, string, string, Tuple<string, string>>("%s = %s\n"));
                 string key = kvp.Key;
                 FastFunc<string, string> withKey = formatter.Invoke(key);
                 string body = FpCore.string_of_fct(kvp.Value);
-                return splitter + withKey.Invoke(body);
+                return text + withKey.Invoke(body);
             }
         }
     }
