@@ -62,12 +62,12 @@ internal static class InterpreterBridge
 
         public void AddHandler(KeyEventHandler e)
         {
-            ((UIElement)editors).KeyUp += e;
+            editors.KeyUp += e;
         }
 
         public void RemoveHandler(KeyEventHandler e)
         {
-            ((UIElement)editors).KeyUp -= e;
+            editors.KeyUp -= e;
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ internal static class InterpreterBridge
         /// </summary>
         public void Add(FastFunc<KeyEventArgs, Unit> e)
         {
-            ((UIElement)editors).KeyUp += new KeyEventHandler(new KeyUpHandlerAdapter(e).Invoke);
+            editors.KeyUp += new KeyEventHandler(new KeyUpHandlerAdapter(e).Invoke);
         }
     }
 
@@ -167,10 +167,6 @@ internal static class InterpreterBridge
 
     internal class ExecuteLine : FastFunc<string, string>
     {
-        public ExecuteLine()
-        {
-        }
-
         public override string Invoke(string e)
         {
             return Fp.FpInterperter.exe(e);
@@ -179,10 +175,6 @@ internal static class InterpreterBridge
 
     internal class ExecuteStepLine : FastFunc<string, string>
     {
-        public ExecuteStepLine()
-        {
-        }
-
         public override string Invoke(string e)
         {
             return Fp.FpInterperter.exe_step(e);
