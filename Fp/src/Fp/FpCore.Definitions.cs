@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 namespace Fp {
      public static partial class FpCore{
-     internal static nint _init;
      /// <summary>
      /// Capacity 50 presizes the table; it still grows past that.
      /// </summary>
